@@ -495,10 +495,10 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
                         CfgDomainType predefinedType;
                         _cfgHelper.ValidateFile(_ofd.FileName, _loadMode, out predefinedType);
 
-                        // In Initialize mode every domain of the file's predefined type is reset
+                        // In Load mode (delete, then load) every domain of the file's predefined type is reset
                         // before loading, so the file replaces that domain instead of merging into
                         // it. Validation runs first so a bad file fails before anything is reset.
-                        if (_loadType == Controls.TpsCtrlLoadModes.LoadType.Initialize)
+                        if (_loadType == TpsCtrlLoadModes.LoadType.Load)
                         {
                             foreach (CfgDomainInfo info in _cfgHelper.Domains)
                             {
@@ -754,8 +754,9 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
                         {
                             try
                             {
-                                // This is the same object as cfgdom.Types[i], not a copy, so Name
-                                // and Url change on the listed type itself.
+                                // CfgTypeInfo is a struct, so this is a copy of cfgdom.Types[i]:
+                                // Name and Url change on the copy, which is stored as the listed
+                                // type's ParentTypeOfDevice.
                                 _templateTypeInfo = cfgdom.Types[i];
                                 string arrStr = CfgDomain._dictTemplateType[cfgdom.Types[i].Name];
                                 string[] arr = arrStr.Split(',');

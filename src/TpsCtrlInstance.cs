@@ -10,7 +10,7 @@ using System.Text.RegularExpressions;
 using System.Globalization;
 using DRAVEVIO.Robotics.Dcl;
 using DRAVEVIO.Robotics.Dcl.Cfg;
-using DRAVEVIO.Robotics.Dcl.Controller;
+using static DRAVEVIO.Robotics.Dcl.Controller;
 using DRAVEVIO.Robotics.Tps.Controls;
 using DRAVEVIO.Robotics.Tps.Settings;
 using DRAVEVIO.Robotics.Tps.Windows.Forms;

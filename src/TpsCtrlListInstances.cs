@@ -6,7 +6,7 @@ using System.Text;
 using DRAVEVIO.Robotics.Dcl;
 using DRAVEVIO.Robotics.Dcl.Cfg;
 using DRAVEVIO.Robotics.Tps.Windows.Forms;
-using DRAVEVIO.Robotics.Dcl.Controller;
+using static DRAVEVIO.Robotics.Dcl.Controller;
 using DRAVEVIO.Robotics.Tps.Resources;
 using DRAVEVIO.Robotics.Tps.Settings;
 using DRAVEVIO.Robotics.Tps.Controls;
@@ -713,9 +713,9 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
         if (e.DialogResult == DialogResult.Yes)
         {
           // A fresh controller connection is opened just for the restart and released afterwards.
-          using (DRAVEVIO.Robotics.Dcl.Controller.Controller myController = new DRAVEVIO.Robotics.Dcl.Controller.Controller())
+          using (DRAVEVIO.Robotics.Dcl.Controller myController = new DRAVEVIO.Robotics.Dcl.Controller())
           {
-            myController.Restart(Controller.RestartModeType.WarmStart);
+            myController.Restart(Controller.RestartModeType.Warm);
           }
         }
       }

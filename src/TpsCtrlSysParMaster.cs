@@ -176,8 +176,9 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
 					{
 						if (xmlReader.NodeType == XmlNodeType.Element || xmlReader.NodeType == XmlNodeType.Comment)
 						{
-							// Only Text elements are stored; any other element or comment is
-							// skipped whole, so nested content is never scanned.
+							// Only Text elements are stored; ReadString leaves the reader on
+							// </Text>, so the loop's Read() moves on to the next entry. Any other
+							// element or comment is skipped whole, so nested content is never scanned.
 							if (xmlReader.Name == "Text")
 							{
 								string id = xmlReader.GetAttribute("resourceID");
@@ -186,7 +187,8 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
 								if (!li.ContainsKey(id))
 									li.Add(xmlReader.GetAttribute("resourceID"), xmlReader.ReadString());
 							}
-							xmlReader.Skip();
+							else
+								xmlReader.Skip();
 						}
 						else if (xmlReader.NodeType == XmlNodeType.EndElement)
 						{

@@ -1,0 +1,39 @@
+// Stand-in for the pendant's application framework: the attributes by which it finds and loads
+// a control panel page.
+using System;
+
+namespace DRAVEVIO.Robotics.Taf.Base
+{
+    public enum TacContainerType { ControlPanel }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public class TacControlPanelInfoAttribute : Attribute
+    {
+        public TacControlPanelInfoAttribute(string title, string description, string assemblyName, string className)
+        {
+            Title = title;
+            Description = description;
+            AssemblyName = assemblyName;
+            ClassName = className;
+        }
+
+        /// <summary>Text id of the page title.</summary>
+        public string Title { get; private set; }
+        public string Description { get; private set; }
+        public string AssemblyName { get; private set; }
+        public string ClassName { get; private set; }
+        public string ImagePath { get; set; }
+        public bool EnabledInSysFail { get; set; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public class TacAttribute : Attribute
+    {
+        public TacAttribute(TacContainerType container)
+        {
+            Container = container;
+        }
+
+        public TacContainerType Container { get; private set; }
+    }
+}
