@@ -259,6 +259,9 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
               instInfo.TypeInfo.Name.Equals("ETHERNETIP_DEVICE_TEMPLATE"))
             {
               CfgTypeInfo dtDevTypeInfo = (CfgTypeInfo)instInfo.TypeInfo.ParentTypeOfDevice;
+              // The new device's type links back to the template type, whose instances its
+              // dialog offers as templates.
+              dtDevTypeInfo.ParentTypeOfDevice = instInfo.TypeInfo;
 
               // The template's own type is swapped out for the parent device type so that
               // CreateInstance makes the new instance under the device type, not under the

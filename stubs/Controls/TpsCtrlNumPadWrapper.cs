@@ -78,7 +78,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             {
                 Target.SelectedText = key;
             }
-            Target.Focus();
         }
     }
 }

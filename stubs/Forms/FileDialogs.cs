@@ -27,7 +27,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
             _folderLabel.Font = TpsFont.Font10b;
             _entries.Bounds = new Rectangle(4, 30, 632, foldersOnly ? 340 : 300);
             _entries.View = View.List;
-            _entries.ItemActivate += delegate { Enter((string)_entries.SelectedItem.Tag); };
+            _entries.ItemActivate += delegate { Browse((string)_entries.SelectedItem.Tag); };
             _name.Bounds = new Rectangle(4, 338, 632, 28);
             _name.Font = TpsFont.Font12;
             _name.Visible = !foldersOnly;
@@ -73,7 +73,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
             List();
         }
 
-        void Enter(string path)
+        void Browse(string path)
         {
             if (Directory.Exists(path))
             {

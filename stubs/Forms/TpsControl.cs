@@ -176,6 +176,9 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
                     entry.Checked = sub.Checked;
                     entry.Click += delegate { target.PerformClick(); };
                     popUp.Items.Add(entry);
+                    EventHandler close = delegate { popUp.Close(); };
+                    target.Click += close;
+                    popUp.Closed += delegate { target.Click -= close; };
                 }
                 popUp.Show(button, new Point(0, -popUp.PreferredSize.Height));
             };
