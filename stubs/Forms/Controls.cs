@@ -29,20 +29,20 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 
         public bool ShowSelection { get; set; }
 
+        // Read from the items, as the selection lists stay empty until the list is shown.
         public ListViewItem SelectedItem
         {
-            get { return SelectedItems.Count > 0 ? (ListViewItem)SelectedItems[0] : null; }
+            get { return base.Items.Cast<ListViewItem>().FirstOrDefault(i => i.Selected); }
         }
 
         public int SelectedIndex
         {
-            get { return SelectedIndices.Count > 0 ? SelectedIndices[0] : -1; }
+            get { return SelectedItem == null ? -1 : SelectedItem.Index; }
             set
             {
-                SelectedItems.Clear();
-                if (value >= 0)
+                foreach (ListViewItem item in base.Items)
                 {
-                    base.Items[value].Selected = true;
+                    item.Selected = item.Index == value;
                 }
             }
         }

@@ -26,7 +26,9 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
             _folderLabel.Bounds = new Rectangle(4, 4, 632, 24);
             _folderLabel.Font = TpsFont.Font10b;
             _entries.Bounds = new Rectangle(4, 30, 632, foldersOnly ? 340 : 300);
-            _entries.View = View.List;
+            _entries.View = View.Details;
+            _entries.HeaderStyle = ColumnHeaderStyle.None;
+            _entries.Columns.Add(string.Empty, 600);
             _entries.ItemActivate += delegate { Browse((string)_entries.SelectedItem.Tag); };
             _name.Bounds = new Rectangle(4, 338, 632, 28);
             _name.Font = TpsFont.Font12;

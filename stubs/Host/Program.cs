@@ -55,7 +55,11 @@ namespace Host
             window.Text = title;
             TpsControlPanelSysParam page = new TpsControlPanelSysParam();
             page.Text = title;
-            page.Closed += delegate { window.Close(); };
+            page.Closed += delegate
+            {
+                page.Dispose();
+                window.Close();
+            };
             page.ShowMe(window);
             return page;
         }
