@@ -55,12 +55,7 @@ public class JobTests
         using (PanelDriver p = new PanelDriver())
         {
             p.Open("Unit", "board10");
-            p.Tap("Address", 2);
-            p.TopIs<TpsCtrlCfgParamEditor>();
-            p.Key("2");
-            p.Key("5");
-            p.Key("OK");
-            p.Command("OK");
+            p.Edit("Address", "25");
             Assert.Equal("25", p.Row("Address"));
             p.Command("OK");
             p.Answer("No");
@@ -74,14 +69,13 @@ public class JobTests
     {
         using (PanelDriver p = new PanelDriver())
         {
-            p.Tap("Unit", 2);
+            p.Activate("Unit");
             p.Command("Add");
             p.TopIs<TpsCtrlInstance>();
             p.Command("OK");
             Assert.Equal("The parameter 'Name' must be given a value.", p.Message);
             p.Answer("OK");
-            p.Tap("Name");
-            p.Type("board20");
+            p.Edit("Name", "board20");
             p.Command("OK");
             p.Answer("Yes");
             Assert.Contains("Controller restart: Warm", p.Trace);
@@ -95,7 +89,7 @@ public class JobTests
     {
         using (PanelDriver p = new PanelDriver())
         {
-            p.Tap("Unit", 2);
+            p.Activate("Unit");
             p.Tap("board11");
             p.Command("Delete");
             Assert.Equal("Delete the instance 'board11' of Unit?", p.Message);
@@ -112,13 +106,12 @@ public class JobTests
     {
         using (PanelDriver p = new PanelDriver())
         {
-            p.Tap("DeviceNet Device Template", 2);
+            p.Activate("DeviceNet Device Template");
             p.Tap("DSQC651");
             p.Command("Create device");
             p.TopIs<TpsCtrlInstance>();
             Assert.Equal("75", p.Row("Vendor ID"));
-            p.Tap("Name", 2);
-            p.Type("dn_new");
+            p.Edit("Name", "dn_new");
             p.Command("OK");
             p.Answer("No");
             Assert.Equal("25", PanelDriver.Value("DEVICENET_DEVICE", "dn_new", "ProductCode"));
@@ -176,6 +169,10 @@ public class JobTests
             PanelDriver.All(p.Top).OfType<System.Windows.Forms.CheckBox>().First().CheckState = CheckState.Checked;
             p.Command("Save");
             Assert.Equal("Files in " + syspar + " will be overwritten. Continue?", p.Message);
+            p.Answer("No");
+            p.TopIs<TpsCtrlSaveAllCfg>();
+            Assert.Equal("stale", File.ReadAllText(syspar + "SYS.cfg"));
+            p.Command("Save");
             p.Answer("Yes");
             Assert.Same(p.Page, p.Top);
             Assert.StartsWith("SYS:CFG_1.0:", File.ReadAllText(syspar + "SYS.cfg"));
@@ -187,7 +184,7 @@ public class JobTests
     {
         using (PanelDriver p = new PanelDriver())
         {
-            p.Tap("Unit", 2);
+            p.Activate("Unit");
             p.Tap("board11");
             p.Command("Delete");
             p.Answer("Yes");
@@ -208,7 +205,7 @@ public class JobTests
         using (PanelDriver p = new PanelDriver(PanelDriver.Revoke("Information")))
         {
             Assert.Equal(new[] { "Topics" }, p.Page.Menu.MenuItems.Select(m => m.Text));
-            p.Tap("Unit", 2);
+            p.Activate("Unit");
             p.Tap("board10");
             p.Command("View");
             Assert.Equal("You are not allowed to change parameters. Tap OK to view them.", p.Message);

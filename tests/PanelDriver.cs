@@ -138,12 +138,50 @@ sealed class PanelDriver : IDisposable
         }
     }
 
+    /// <summary>Taps an item until the view on top changes: twice, or once when it was the last tapped.</summary>
+    public void Activate(string text)
+    {
+        Control top = Top;
+        Tap(text);
+        if (Top == top)
+        {
+            Tap(text);
+        }
+    }
+
     /// <summary>Shows a type's instances, then opens one of them.</summary>
     public TpsCtrlInstance Open(string type, string instance)
     {
-        Tap(type, 2);
-        Tap(instance, 2);
+        Activate(type);
+        Activate(instance);
         return TopIs<TpsCtrlInstance>();
+    }
+
+    /// <summary>Changes a row of the instance on top through the editor it opens.</summary>
+    public void Edit(string row, string value)
+    {
+        Activate(row);
+        if (Top is AlphaPad)
+        {
+            Type(value);
+            return;
+        }
+        TopIs<TpsCtrlCfgParamEditor>();
+        foreach (char key in value)
+        {
+            Key(key.ToString());
+        }
+        Key("OK");
+        Command("OK");
+    }
+
+    /// <summary>Picks a value in the inline combo box that a row opens.</summary>
+    public void Pick(string row, string value)
+    {
+        Activate(row);
+        System.Windows.Forms.ComboBox combo = All(Top).OfType<System.Windows.Forms.ComboBox>().First(c => c.Parent != null && c.Visible);
+        combo.SelectedIndex = combo.Items.Cast<object>().Select(i => i.ToString()).ToList().IndexOf(value);
+        Pump();
     }
 
     /// <summary>Types text into the alpha pad on top and taps its OK.</summary>
