@@ -166,7 +166,7 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
             }
             if (!param.Accepts(value))
             {
-                throw new GeneralException(ReturnCodeRobAPI.rrIllegalValue, value + " is refused by " + info.Name);
+                throw new GeneralException(ReturnCodeRobAPI.ERR_CFG_SYNTAX_ILLEGAL_ATTR_NO, value + " is refused by " + info.Name);
             }
             if (info.Name == "Name" && _data.Type.Instances.Any(i => i != _data && i.Name == value))
             {

@@ -7,7 +7,6 @@ namespace DRAVEVIO.Robotics.Dcl
         rrNotExist = unchecked((int)0xC0048401),
         rrDuplicateString = unchecked((int)0xC0048402),
         rrFSOtherError = unchecked((int)0xC0048403),
-        rrIllegalValue = unchecked((int)0xC0048404),
         CFG_STATE_FAIL = unchecked((int)0xC0049001),
         CFG_INCORRECT_FILENAME_OR_PATH = unchecked((int)0xC0049002),
         CFG_ATTRIBUTE_INVALID_LENGTH = unchecked((int)0xC0049003),
