@@ -221,5 +221,6 @@ sealed class PanelDriver : IDisposable
     {
         Console.SetError(_stderr);
         Window.Dispose();
+        Directory.Delete(Folder, true);
     }
 }

@@ -184,16 +184,23 @@ public class RuleTests
         }
     }
 
-    [Fact]
-    public void CancelledAdd_DeletesTheNewInstance()
+    [Theory]
+    [InlineData("Unit", null, "Add", "EIO_UNIT")]
+    [InlineData("DeviceNet Device Template", "DSQC651", "Create device", "DEVICENET_DEVICE")]
+    public void CancelledAdd_DeletesTheNewInstance(string type, string template, string command, string created)
     {
         using (PanelDriver p = new PanelDriver())
         {
-            p.Activate("Unit");
-            p.Command("Add");
-            Assert.Contains("NewInstance1", PanelDriver.Names("EIO_UNIT"));
+            string[] before = PanelDriver.Names(created);
+            p.Activate(type);
+            if (template != null)
+            {
+                p.Tap(template);
+            }
+            p.Command(command);
+            Assert.Contains("NewInstance1", PanelDriver.Names(created));
             p.Command("Cancel");
-            Assert.Equal(new[] { "board10", "board11", "PANEL" }, PanelDriver.Names("EIO_UNIT"));
+            Assert.Equal(before, PanelDriver.Names(created));
         }
     }
 

@@ -15,12 +15,9 @@ namespace DRAVEVIO.Robotics.Dcl
         /// <summary>A user right granted by the controller.</summary>
         public class Grant
         {
-            internal Grant(string name)
+            internal Grant()
             {
-                Name = name;
             }
-
-            public string Name { get; private set; }
         }
 
         public StateType State
@@ -36,7 +33,7 @@ namespace DRAVEVIO.Robotics.Dcl
         {
             bool granted = DclBase.LoadSettings().Root.Elements("Grant")
                 .Any(g => (string)g.Attribute("name") == name);
-            return granted ? new Grant(name) : null;
+            return granted ? new Grant() : null;
         }
 
         public List<StorageDeviceInfo> GetStorageDevices()

@@ -68,7 +68,8 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
         protected override void OnMouseUp(MouseEventArgs e)
         {
             base.OnMouseUp(e);
-            ListViewItem item = GetItemAt(e.X, e.Y) as ListViewItem;
+            // The whole row takes the tap, not only the item's text.
+            ListViewItem item = base.Items.Cast<ListViewItem>().FirstOrDefault(i => e.Y >= i.Bounds.Top && e.Y < i.Bounds.Bottom);
             if (item != null)
             {
                 Tap(item);

@@ -12,16 +12,10 @@ namespace DRAVEVIO.Robotics.Taf.Base
         public TacControlPanelInfoAttribute(string title, string description, string assemblyName, string className)
         {
             Title = title;
-            Description = description;
-            AssemblyName = assemblyName;
-            ClassName = className;
         }
 
         /// <summary>Text id of the page title.</summary>
         public string Title { get; private set; }
-        public string Description { get; private set; }
-        public string AssemblyName { get; private set; }
-        public string ClassName { get; private set; }
         public string ImagePath { get; set; }
         public bool EnabledInSysFail { get; set; }
     }
@@ -31,9 +25,6 @@ namespace DRAVEVIO.Robotics.Taf.Base
     {
         public TacAttribute(TacContainerType container)
         {
-            Container = container;
         }
-
-        public TacContainerType Container { get; private set; }
     }
 }
