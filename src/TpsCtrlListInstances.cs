@@ -272,6 +272,8 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
 
               _typeData.CreateInstance(out instInfo);
               TpsCtrlInstance instUI = new TpsCtrlInstance(instInfo, true, parameterList);
+              // As for Add, the dialog gets the device type, which its template choice needs.
+              instUI._typeData = _typeData;
               instUI.Closed += new EventHandler(instUI_Add_Closed);
               instUI.Text = this.Text + " - " + _tpsRM.GetString("VIEWCPSP_TXT_INST_CREATEDEVICE");
 

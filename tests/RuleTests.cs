@@ -222,6 +222,22 @@ public class RuleTests
         }
     }
 
+    [Fact]
+    public void CreateDevice_DefaultTemplateStartsAFreshInstance()
+    {
+        using (PanelDriver p = new PanelDriver())
+        {
+            p.Activate("DeviceNet Device Template");
+            p.Tap("DSQC651");
+            p.Command("Create device");
+            System.Windows.Forms.ComboBox templates = PanelDriver.All(p.Top).OfType<System.Windows.Forms.ComboBox>().First(c => c.Visible);
+            templates.SelectedIndex = 1;
+            templates.SelectedIndex = 0;
+            Assert.Equal("0", p.Row("Vendor ID"));
+            Assert.Equal(new[] { "dn_board1", "NewInstance1" }, PanelDriver.Names("DEVICENET_DEVICE"));
+        }
+    }
+
     [Theory]
     [InlineData("FULL", "File|Topics", "Edit")]
     [InlineData("Advanced", "Topics", "Edit")]
