@@ -170,6 +170,18 @@ public class RuleTests
     }
 
     [Fact]
+    public void ComAppLocalPath_GetsTheVolumeColon()
+    {
+        using (PanelDriver p = new PanelDriver())
+        {
+            p.Menu("Topics", "Communication");
+            p.Open("Application Protocol", "app_ftp");
+            p.Edit("Local Path", "usb");
+            Assert.Equal("usb:", PanelDriver.Value("COM_APP", "app_ftp", "LocalPath"));
+        }
+    }
+
+    [Fact]
     public void CancelWithChanges_YesRestoresTheCachedValues()
     {
         using (PanelDriver p = new PanelDriver())
