@@ -121,7 +121,6 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 
         protected override void OnLoad(EventArgs e)
         {
-            _commandBar.Controls.Clear();
             if (Menu != null)
             {
                 foreach (MenuItem item in Menu.MenuItems)
