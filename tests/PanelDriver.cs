@@ -117,6 +117,12 @@ sealed class PanelDriver : IDisposable
 
     public ListView List { get { return All(Top).OfType<ListView>().First(); } }
 
+    /// <summary>The combo box shown foremost in the view on top.</summary>
+    public System.Windows.Forms.ComboBox Combo
+    {
+        get { return All(Top).OfType<System.Windows.Forms.ComboBox>().First(c => c.Visible); }
+    }
+
     public string[] ListTexts()
     {
         return List.Items.Cast<System.Windows.Forms.ListViewItem>().Select(i => i.Text).ToArray();
@@ -179,7 +185,7 @@ sealed class PanelDriver : IDisposable
     public void Pick(string row, string value)
     {
         Activate(row);
-        System.Windows.Forms.ComboBox combo = All(Top).OfType<System.Windows.Forms.ComboBox>().First(c => c.Parent != null && c.Visible);
+        System.Windows.Forms.ComboBox combo = Combo;
         combo.SelectedIndex = combo.Items.Cast<object>().Select(i => i.ToString()).ToList().IndexOf(value);
         Pump();
     }

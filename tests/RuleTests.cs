@@ -223,7 +223,7 @@ public class RuleTests
         {
             p.Activate("DeviceNet Device");
             p.Command("Add");
-            System.Windows.Forms.ComboBox templates = PanelDriver.All(p.Top).OfType<System.Windows.Forms.ComboBox>().First(c => c.Visible);
+            System.Windows.Forms.ComboBox templates = p.Combo;
             Assert.Equal(new[] { "<Default>", "DSQC 651 Combi I/O", "DSQC 652 Digital I/O" },
                 templates.Items.Cast<object>().Select(i => i.ToString()));
             templates.SelectedIndex = 2;
@@ -242,7 +242,7 @@ public class RuleTests
             p.Activate("DeviceNet Device Template");
             p.Tap("DSQC651");
             p.Command("Create device");
-            System.Windows.Forms.ComboBox templates = PanelDriver.All(p.Top).OfType<System.Windows.Forms.ComboBox>().First(c => c.Visible);
+            System.Windows.Forms.ComboBox templates = p.Combo;
             templates.SelectedIndex = 1;
             templates.SelectedIndex = 0;
             Assert.Equal("0", p.Row("Vendor ID"));

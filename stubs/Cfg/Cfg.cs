@@ -168,7 +168,7 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
             {
                 throw new GeneralException(ReturnCodeRobAPI.ERR_CFG_SYNTAX_ILLEGAL_ATTR_NO, value + " is refused by " + info.Name);
             }
-            if (info.Name == "Name" && _data.Type.Instances.Any(i => i != _data && i.Name == value))
+            if (info.Name == "Name" && NameTaken(value))
             {
                 throw new GeneralException(ReturnCodeRobAPI.rrDuplicateString, value + " is used by another instance");
             }
@@ -220,7 +220,13 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
 
         public bool IsValidInstanceAdd(bool add, string name)
         {
-            return !string.IsNullOrEmpty(name) && !_data.Type.Instances.Any(i => i != _data && i.Name == name);
+            return !string.IsNullOrEmpty(name) && !NameTaken(name);
+        }
+
+        /// <summary>Whether another instance of the type has this name.</summary>
+        bool NameTaken(string name)
+        {
+            return _data.Type.Instances.Any(i => i != _data && i.Name == name);
         }
 
         public bool IsValidInstanceDelete(bool delete, string name)

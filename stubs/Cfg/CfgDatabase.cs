@@ -59,6 +59,11 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
         public List<ParamDef> Params = new List<ParamDef>();
         public List<InstanceData> Instances = new List<InstanceData>();
 
+        public string Url
+        {
+            get { return Topic.Name + "/" + Name; }
+        }
+
         public ParamDef Param(string name)
         {
             return Params.FirstOrDefault(p => p.Info.Name == name);
@@ -137,7 +142,7 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
                 topic.TypeInfos = topic.Types.Select(t => new CfgTypeInfo
                 {
                     Name = t.Name,
-                    Url = topic.Name + "/" + t.Name,
+                    Url = t.Url,
                     ResourceID = new ResourceID(texts, t.Name, t.Name),
                     AddRemoveInstance = t.AddRemove,
                     DomainInfo = topic.Info
@@ -210,7 +215,7 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
 
         public TypeDef FindType(string url)
         {
-            TypeDef type = Topics.SelectMany(t => t.Types).FirstOrDefault(t => t.Topic.Name + "/" + t.Name == url);
+            TypeDef type = Topics.SelectMany(t => t.Types).FirstOrDefault(t => t.Url == url);
             if (type == null)
             {
                 throw new GeneralException(ReturnCodeRobAPI.rrNotExist, "No type " + url);

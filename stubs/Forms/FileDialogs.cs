@@ -57,12 +57,6 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
             set { _name.Text = Path.GetFileName(value); }
         }
 
-        protected string CurrentFolder
-        {
-            get { return _folder; }
-            set { _folder = Folder(value); }
-        }
-
         static string Folder(string path)
         {
             string folder = (path ?? string.Empty).TrimEnd('/');
@@ -139,8 +133,8 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
         /// <summary>The folder shown, without a trailing '/'.</summary>
         public string SelectedPath
         {
-            get { return CurrentFolder; }
-            set { CurrentFolder = value; }
+            get { return InitialDirectory; }
+            set { InitialDirectory = value; }
         }
     }
 }
