@@ -178,7 +178,8 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
 						{
 							// Only Text elements are stored; ReadString leaves the reader on
 							// </Text>, so the loop's Read() moves on to the next entry. Any other
-							// element or comment is skipped whole, so nested content is never scanned.
+							// element is read past up to its own end tag, so nested content is never
+							// scanned, and a comment is left for the loop's Read() to pass.
 							if (xmlReader.Name == "Text")
 							{
 								string id = xmlReader.GetAttribute("resourceID");
@@ -187,8 +188,8 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
 								if (!li.ContainsKey(id))
 									li.Add(xmlReader.GetAttribute("resourceID"), xmlReader.ReadString());
 							}
-							else
-								xmlReader.Skip();
+							else if (xmlReader.NodeType == XmlNodeType.Element)
+								xmlReader.ReadSubtree().Close();
 						}
 						else if (xmlReader.NodeType == XmlNodeType.EndElement)
 						{

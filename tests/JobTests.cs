@@ -219,8 +219,15 @@ public class JobTests
     public void Texts_ComeFromTheLanguageFileElseFromTheNames()
     {
         using (PanelDriver p = new PanelDriver(folder => PanelDriver.EditXml(folder + "/RELEASE/language/en/syspar_texts.xml",
-            texts => texts.Elements().First(e => (string)e.Attribute("resourceID") == "SAFETY_CHAIN").Remove())))
+            texts =>
+            {
+                texts.Elements().First(e => (string)e.Attribute("resourceID") == "SAFETY_CHAIN").Remove();
+                texts.Elements().First(e => (string)e.Attribute("resourceID") == "SIO").AddBeforeSelf(new XComment(" communication "));
+                texts.Elements().First(e => (string)e.Attribute("resourceID") == "EIO_UNIT")
+                    .AddBeforeSelf(new XElement("Group", new XElement("Text", new XAttribute("resourceID", "EIO_UNIT"), "Nested")));
+            })))
         {
+            Assert.Contains("Communication", p.MenuEntries("Topics"));
             p.Open("Unit", "board10");
             Assert.Equal("Default (3)", p.Row("Unit Trustlevel"));
             Assert.Equal("Activated", p.Row("Unit Startup State"));
