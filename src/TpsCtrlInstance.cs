@@ -181,6 +181,9 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
                                                 continue;
                                             }
                                         _cbDeviceTemplates.Items.Add(new ComboBoxItem(sDisplayNameInList, inst));
+                                        // The combo keeps the template for its choice; Dispose
+                                        // releases it.
+                                        inst = null;
                                     }
                                 }
                                 finally
@@ -382,7 +385,9 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
                 _typeData.DeleteInstance(_instanceName);
                 CfgInstanceInfo iInfo;
                 _typeData.CreateInstance(out iInfo);
+                _instance.Dispose();
                 _instance = new CfgInstance(iInfo);
+                _instance.CashData();
                 _dirty.Clear();
                 this.ListParameters("");
             }
@@ -1317,6 +1322,18 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
 						{
 							_instance.Dispose();
 							_instance = null;
+						}
+						if(_mainParentInstance != null)
+						{
+							_mainParentInstance.Dispose();
+							_mainParentInstance = null;
+						}
+						foreach(object template in _cbDeviceTemplates.Items)
+						{
+							if(template is ComboBoxItem)
+							{
+								((CfgInstance)((ComboBoxItem)template).Value).Dispose();
+							}
 						}
 						if(_cbValues != null)
 						{

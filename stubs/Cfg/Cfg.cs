@@ -123,7 +123,7 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
 
     public class CfgInstance : IDisposable
     {
-        readonly InstanceData _data;
+        InstanceData _data;
         Dictionary<string, string> _cache;
 
         public CfgInstance(CfgInstanceInfo info)
@@ -141,6 +141,10 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
 
         ParamDef Param(CfgParameterInfo info)
         {
+            if (_data == null)
+            {
+                throw new ObjectDisposedException(Info.Name, "The instance was released");
+            }
             ParamDef param = _data.Type.Param(info.Name);
             if (param == null)
             {
@@ -151,7 +155,8 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
 
         public void GetParameter(CfgParameterInfo info, out string value)
         {
-            value = _data.Values[Param(info).Info.Name];
+            string name = Param(info).Info.Name;
+            value = _data.Values[name];
         }
 
         public void SetParameter(ref CfgParameterInfo info, string value)
@@ -257,8 +262,10 @@ namespace DRAVEVIO.Robotics.Dcl.Cfg
             }
         }
 
+        /// <summary>Releases the instance: its parameters can no longer be read or written.</summary>
         public void Dispose()
         {
+            _data = null;
         }
     }
 }
