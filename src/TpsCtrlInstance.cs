@@ -816,7 +816,7 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
 
 		/// <summary>
 		/// Yes writes the cached original values back to an existing instance and clears the change
-		/// set before the base cancel runs.
+		/// set before the base cancel runs. No keeps the view open with its changes.
 		/// </summary>
 		private void Cancel_Ack(object sender, MessageBoxEventArgs e)
 		{
@@ -831,7 +831,6 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
 					_dirty.Clear();
 					base.CancelItem_Click(base.CancelItem, EventArgs.Empty);
 				}
-				CloseWithChanges();
 			}
 			catch(GeneralException gex)
 			{

@@ -182,12 +182,16 @@ public class RuleTests
     }
 
     [Fact]
-    public void CancelWithChanges_YesRestoresTheCachedValues()
+    public void CancelWithChanges_NoKeepsEditingAndYesRestoresTheCachedValues()
     {
         using (PanelDriver p = new PanelDriver())
         {
             p.Open("Unit", "board10");
             p.Edit("Address", "12");
+            p.Command("Cancel");
+            p.Answer("No");
+            p.TopIs<TpsCtrlInstance>();
+            Assert.Equal("12", p.Row("Address"));
             p.Command("Cancel");
             Assert.Equal("Discard the changes made to this instance?", p.Message);
             p.Answer("Yes");
