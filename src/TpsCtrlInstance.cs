@@ -1098,8 +1098,9 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
 		}
 
 		/// <summary>
-		/// Returns true for an EIO_UNIT whose trust level is "Required (0)" while its startup state
-		/// is "Deactivated". Rows are found by their displayed text.
+		/// Returns true for an EIO_UNIT whose trust level is "Required" while its startup state
+		/// is "Deactivated". Rows are found by their parameter names and compared by their values,
+		/// so the check holds in every language.
 		/// </summary>
 		private bool _checkIOUnitParam()
 		{
@@ -1113,19 +1114,19 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
 				{
 					foreach (ListViewItem lvi in _lvItems.Items)
 					{
-						if(lvi.Text=="Unit Trustlevel")
+						if(((CfgParameterInfo)lvi.Tag).Name=="TrustLevel")
 						{
-							strTrustLevel = lvi.SubItems[1].Text;
+							strTrustLevel = ((MyLVI)lvi).VInfo.Value;
 							break;
 						}
 					}
-					if(strTrustLevel == "Required (0)")
+					if(strTrustLevel == "Required")
 					{
 						foreach (ListViewItem lvi in _lvItems.Items)
 						{
-							if(lvi.Text=="Unit Startup State")
+							if(((CfgParameterInfo)lvi.Tag).Name=="StartupState")
 							{
-								strStartup = lvi.SubItems[1].Text;
+								strStartup = ((MyLVI)lvi).VInfo.Value;
 								break;
 							}
 						}	

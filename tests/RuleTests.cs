@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using System.Windows.Forms;
 using DRAVEVIO.Robotics.Tps.ControlPanel;
 using DRAVEVIO.Robotics.Tps.Windows.Forms;
@@ -126,14 +128,25 @@ public class RuleTests
         }
     }
 
-    [Fact]
-    public void IoUnit_RequiredUnitCannotStartDeactivated()
+    [Theory]
+    [InlineData("Unit Trustlevel", "Required (0)", "Unit Startup State", "Deactivated")]
+    [InlineData("Vertrauensstufe", "Erforderlich (0)", "Startzustand", "Deaktiviert")]
+    public void IoUnit_RequiredUnitCannotStartDeactivated(string trustRow, string required, string startupRow, string deactivated)
     {
-        using (PanelDriver p = new PanelDriver())
+        string[] ids = { "TrustLevel", "Required", "StartupState", "Deactivated" };
+        string[] words = { trustRow, required, startupRow, deactivated };
+        using (PanelDriver p = new PanelDriver(folder => PanelDriver.EditXml(folder + "/RELEASE/language/en/syspar_texts.xml",
+            texts =>
+            {
+                foreach (XElement text in texts.Elements("Text").Where(t => ids.Contains((string)t.Attribute("resourceID"))))
+                {
+                    text.Value = words[Array.IndexOf(ids, (string)text.Attribute("resourceID"))];
+                }
+            })))
         {
             p.Open("Unit", "board10");
-            p.Pick("Unit Trustlevel", "Required (0)");
-            p.Pick("Unit Startup State", "Deactivated");
+            p.Pick(trustRow, required);
+            p.Pick(startupRow, deactivated);
             p.Command("OK");
             Assert.Equal("The unit board10 is required, so its startup state cannot be Deactivated.", p.Message);
             p.Answer("OK");
