@@ -254,6 +254,7 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
               instance.GetParameter(parInfo, out valueString);
               parameterList.Add(parInfo, valueString);
             }
+            instance.Dispose();
 
             if (instInfo.TypeInfo.Name.Equals("DEVICENET_DEVICE_TEMPLATE") ||
               instInfo.TypeInfo.Name.Equals("ETHERNETIP_DEVICE_TEMPLATE"))
@@ -265,19 +266,24 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
 
               // The template's own type is swapped out for the parent device type so that
               // CreateInstance makes the new instance under the device type, not under the
-              // template. The field is put back before ShowMe, so this screen keeps listing
-              // template instances.
+              // template. The field is put back before ShowMe, and when the creation fails, so
+              // this screen keeps listing template instances.
               CfgType realTypeData = _typeData;
               _typeData = new CfgType(dtDevTypeInfo);
-
-              _typeData.CreateInstance(out instInfo);
-              TpsCtrlInstance instUI = new TpsCtrlInstance(instInfo, true, parameterList);
-              // As for Add, the dialog gets the device type, which its template choice needs.
-              instUI._typeData = _typeData;
-              instUI.Closed += new EventHandler(instUI_Add_Closed);
-              instUI.Text = this.Text + " - " + _tpsRM.GetString("VIEWCPSP_TXT_INST_CREATEDEVICE");
-
-              _typeData = realTypeData;
+              TpsCtrlInstance instUI;
+              try
+              {
+                _typeData.CreateInstance(out instInfo);
+                instUI = new TpsCtrlInstance(instInfo, true, parameterList);
+                // As for Add, the dialog gets the device type, which its template choice needs.
+                instUI._typeData = _typeData;
+                instUI.Closed += new EventHandler(instUI_Add_Closed);
+                instUI.Text = this.Text + " - " + _tpsRM.GetString("VIEWCPSP_TXT_INST_CREATEDEVICE");
+              }
+              finally
+              {
+                _typeData = realTypeData;
+              }
 
               instUI.ShowMe(this);
             }
@@ -467,12 +473,20 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
               {
                 // If deleting through the template type throws, the delete is retried on the
                 // parent device type. This covers instances made by Create device, which live
-                // under that parent. _typeData is swapped for the call and restored afterwards.
+                // under that parent. _typeData is swapped for the call and restored afterwards,
+                // even when the delete fails.
                 CfgTypeInfo typeInfo = (CfgTypeInfo)_typeData.Info.ParentTypeOfDevice;
                 CfgType tempType = _typeData;
                 _typeData = new CfgType(typeInfo);
-                _typeData.DeleteInstance(name);
-                _typeData = tempType;
+                try
+                {
+                  _typeData.DeleteInstance(name);
+                }
+                finally
+                {
+                  _typeData.Dispose();
+                  _typeData = tempType;
+                }
               }
             }
             else

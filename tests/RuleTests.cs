@@ -267,6 +267,23 @@ public class RuleTests
         }
     }
 
+    [Fact]
+    public void CreateDevice_RefusedTemplateValueKeepsTheTemplateList()
+    {
+        using (PanelDriver p = new PanelDriver(folder => PanelDriver.EditXml(folder + "/schema.xml", schema =>
+            schema.Descendants("Type").First(t => (string)t.Attribute("name") == "DEVICENET_DEVICE")
+                .Elements("Param").First(e => (string)e.Attribute("name") == "Address").SetAttributeValue("max", "20"))))
+        {
+            p.Activate("DeviceNet Device Template");
+            p.Tap("DSQC651");
+            p.Command("Create device");
+            Assert.Equal("A device could not be created from DeviceNet Device Template.", p.Message);
+            p.Answer("OK");
+            p.Command("Add");
+            Assert.Contains("NewInstance1", PanelDriver.Names("DEVICENET_DEVICE_TEMPLATE"));
+        }
+    }
+
     [Theory]
     [InlineData("FULL", "File|Topics", "Edit")]
     [InlineData("Advanced", "Topics", "Edit")]
