@@ -979,7 +979,7 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
                 this._saveLastPathToXML();
 
 				// Closing is postponed when a restart is pending; the message box handlers close
-				// the page afterwards, and only the warm-start handler does so.
+				// the page afterwards, whatever the answer.
 				if (_prgRestartRequired)
 				{
 					GTPUMessageBox.Show(this,
@@ -1022,6 +1022,7 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
                         CtrlHelper.Restart(Controller.RestartModeType.Cold);
                     }
                 }
+                base.CancelItem_Click(this, EventArgs.Empty);
             }
             catch (Exception ex)
             {

@@ -284,6 +284,25 @@ public class RuleTests
         }
     }
 
+    [Fact]
+    public void Close_ProgramRestartAnsweredNoStillCloses()
+    {
+        using (PanelDriver p = new PanelDriver())
+        {
+            p.Menu("Topics", "Controller");
+            p.Open("Task", "T_ROB1");
+            p.Edit("Entry Routine", "start");
+            p.Command("OK");
+            p.Answer("No");
+            p.Command("Back");
+            p.Command("Close");
+            Assert.Equal("The changes take effect after a program restart. Restart now?", p.Message);
+            p.Answer("No");
+            Assert.True(p.Window.IsDisposed);
+            Assert.DoesNotContain("Controller restart", p.Trace);
+        }
+    }
+
     [Theory]
     [InlineData("FULL", "File|Topics", "Edit")]
     [InlineData("Advanced", "Topics", "Edit")]
