@@ -282,11 +282,11 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
                         // not the parsed float.
                         float f = float.Parse(valueString, CultureInfo.InvariantCulture);
                     }
-                    catch (OverflowException err)
+                    catch (Exception err) when (err is OverflowException || err is FormatException)
                     {
-                        // A value outside float range (for example "1e39", beyond about 3.4e38) is
-                        // rejected. The method returns before the list is updated, so the previous
-                        // value stays.
+                        // A value outside float range (for example "1e39", beyond about 3.4e38), or
+                        // text that is no number (for example "1E" or "-"), is rejected. The method
+                        // returns before the list is updated, so the previous value stays.
                         GTPUMessageBox.Show(this, null, _tpsRM.GetString("NPWRPR_TXT_VALOOR"), Text, System.Windows.Forms.MessageBoxIcon.Stop, System.Windows.Forms.MessageBoxButtons.OK);
                         return;
                     }
@@ -436,7 +436,7 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
                         if (_litem != null)
                         {
                             _litem.Dispose();
-                            _listview = null;
+                            _litem = null;
                         }
                         if (_active_listitem != null)
                         {

@@ -178,7 +178,10 @@ sealed class PanelDriver : IDisposable
             Key(key.ToString());
         }
         Key("OK");
-        Command("OK");
+        if (!(Top is GTPUMessageBox))
+        {
+            Command("OK");
+        }
     }
 
     /// <summary>Picks a value in the inline combo box that a row opens.</summary>

@@ -114,6 +114,7 @@ public class RuleTests
     [Theory]
     [InlineData("I/O System", "Unit", "board10", "Address", "99", "The value 99 is not valid.")]
     [InlineData("Motion", "Brake", "brake_axis1", "Brake On Timeout", "5", "The brake timeout 5 is out of range.")]
+    [InlineData("I/O System", "Unit", "board10", "Address", "1E", "The value is out of range.")]
     public void InvalidValue_GivesItsMessageAndTheEditorStaysOpen(string topic, string type, string instance, string row,
         string value, string message)
     {
