@@ -125,7 +125,7 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
 
 				// On Windows CE the file is copied from the controller into /temp under its bare
 				// file name and read from there; if a file with the same path already exists
-				// locally no copy is made, but the reader still opens the /temp copy.
+				// locally no copy is made, and the reader opens that local file.
 				if (Environment.OSVersion.Platform == PlatformID.WinCE)
 				{
 					string tmpPath = string.Format("/temp/{0}", fileName);
@@ -135,8 +135,8 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
 						{
 							fs.GetFileUsingPath(path, tmpPath);
 						}
+						path = tmpPath;
 					}
-					path = tmpPath;
 				}
 
 				xmlReader = new DclXmlTextReader(path);
