@@ -1,7 +1,5 @@
-using System;
 using System.IO;
 using System.Linq;
-using System.Xml.Linq;
 using System.Windows.Forms;
 using DRAVEVIO.Robotics.Tps.ControlPanel;
 using DRAVEVIO.Robotics.Tps.Windows.Forms;
@@ -139,9 +137,9 @@ public class RuleTests
         using (PanelDriver p = new PanelDriver(folder => PanelDriver.EditXml(folder + "/RELEASE/language/en/syspar_texts.xml",
             texts =>
             {
-                foreach (XElement text in texts.Elements("Text").Where(t => ids.Contains((string)t.Attribute("resourceID"))))
+                for (int i = 0; i < ids.Length; i++)
                 {
-                    text.Value = words[Array.IndexOf(ids, (string)text.Attribute("resourceID"))];
+                    texts.Elements().First(e => (string)e.Attribute("resourceID") == ids[i]).Value = words[i];
                 }
             })))
         {
