@@ -270,7 +270,7 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
               // this screen keeps listing template instances.
               CfgType realTypeData = _typeData;
               _typeData = new CfgType(dtDevTypeInfo);
-              TpsCtrlInstance instUI;
+              TpsCtrlInstance instUI = null;
               try
               {
                 _typeData.CreateInstance(out instInfo);
@@ -282,6 +282,12 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
               }
               finally
               {
+                // Without a dialog to hand it to, the device type is released here; the dialog's
+                // is released when it closes.
+                if (instUI == null)
+                {
+                  _typeData.Dispose();
+                }
                 _typeData = realTypeData;
               }
 
@@ -656,6 +662,11 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
         }
         finally
         {
+          // Create device hands the dialog a device type of its own; Add hands it this screen's.
+          if (instUI._typeData != _typeData)
+          {
+            instUI._typeData.Dispose();
+          }
           instUI.Dispose();
         }
       }
