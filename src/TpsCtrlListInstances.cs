@@ -301,9 +301,9 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
           string header = String.Empty;
           MessageBoxIcon type = MessageBoxIcon.None;
 
-          // This HResult is the one these handlers report as access denied. Any other
-          // GeneralException is shown as a creation error for this type.
-          if (ex.HResult == unchecked((int)0xC0048415))
+          // Missing access rights are reported as access denied. Any other GeneralException is
+          // shown as a creation error for this type.
+          if (ex.HResult == (int)ReturnCodeRobAPI.rrNoAccRights)
           {
             msg = _tpsRM.GetString("VIEWUAS_TXT_ACCDENIEDMSG");
             header = _tpsRM.GetString("VIEWUAS_TXT_ACCDENIED");
@@ -407,7 +407,7 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
           string header = String.Empty;
           MessageBoxIcon type = MessageBoxIcon.None;
 
-          if (ex.HResult == unchecked((int)0xC0048415))
+          if (ex.HResult == (int)ReturnCodeRobAPI.rrNoAccRights)
           {
             msg = _tpsRM.GetString("VIEWUAS_TXT_ACCDENIEDMSG");
             header = _tpsRM.GetString("VIEWUAS_TXT_ACCDENIED");
@@ -520,7 +520,7 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
         string header = string.Empty;
         MessageBoxIcon type = MessageBoxIcon.None;
 
-        if (ex.HResult == unchecked((int)0xC0048415))
+        if (ex.HResult == (int)ReturnCodeRobAPI.rrNoAccRights)
         {
           msg = _tpsRM.GetString("VIEWUAS_TXT_ACCDENIEDMSG");
           header = _tpsRM.GetString("VIEWUAS_TXT_ACCDENIED");
@@ -590,7 +590,7 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
             string header = string.Empty;
             MessageBoxIcon type = MessageBoxIcon.None;
 
-            if (ex.HResult == unchecked((int)0xC0048415))
+            if (ex.HResult == (int)ReturnCodeRobAPI.rrNoAccRights)
             {
               msg = _tpsRM.GetString("VIEWUAS_TXT_ACCDENIEDMSG");
               header = _tpsRM.GetString("VIEWUAS_TXT_ACCDENIED");
