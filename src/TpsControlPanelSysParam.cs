@@ -650,7 +650,7 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
 				_saveAllDialog.Text = this.Text + " - "
 					+ _tpsRM.GetString("VIEWCPSP_TXT_SACFG");
 				_saveAllDialog.SelectedPath = _lastDir;
-				_saveAllDialog.Closing += new CancelEventHandler(SaveAllCofig_Closing);
+				_saveAllDialog.Closing += new CancelEventHandler(SaveAllConfig_Closing);
 				_saveAllDialog.Closed += new EventHandler(SaveAllConfig_Closed);
 				_saveAllDialog.ShowMe(this);
 			}
@@ -685,7 +685,7 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
 			}
 		}
 
-		void SaveAllCofig_Closing(object sender, CancelEventArgs e)
+		void SaveAllConfig_Closing(object sender, CancelEventArgs e)
 		{
 			TpsCtrlSaveAllCfg saveAllDialog = null;
 			try

@@ -29,7 +29,7 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
 		/// Compared by exact name to choose the brake-specific invalid-value message in
 		/// ChangeParam.
 		/// </summary>
-		private const string _breakontimeout = "brake_on_timeout";
+		private const string _brakeOnTimeout = "brake_on_timeout";
 		#region Instance fields
 		//	Controls
 		DRAVEVIO.Robotics.Tps.Windows.Forms.MainMenu _mainMenu1;
@@ -418,7 +418,7 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
 					CfgParameterInfo currentPInfo = parameters[i];
 					if(!currentPInfo.Name.Equals("Name"))
 					{
-						val = GetValueFromDictonary( copyParameters, currentPInfo);
+						val = GetValueFromDictionary( copyParameters, currentPInfo);
 						_instance.SetParameter(ref currentPInfo, val);
 					}
 				}
@@ -437,7 +437,7 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
 		/// Matches by parameter name, not by object identity. A missing name yields an empty
 		/// string, which is then written as the value.
 		/// </summary>
-		private string GetValueFromDictonary(Dictionary<CfgParameterInfo, string> copyParameters, CfgParameterInfo paraInfo)
+		private string GetValueFromDictionary(Dictionary<CfgParameterInfo, string> copyParameters, CfgParameterInfo paraInfo)
 		{
 
 			foreach(KeyValuePair<CfgParameterInfo, string> key in copyParameters)
@@ -916,12 +916,12 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
 					//	check for instance export control run-time reconfigurable
 					//	they will throw an exception if they do not satisfy all
 					//	the control options they provide.
-					if(!ValidateOverlappInstancesDelete(item)) {return false;}
+					if(!ValidateOverlapInstancesDelete(item)) {return false;}
 
 					if(!_instance.IsValidValue(ref pInfo, strNewValue))
 					{
 						errorIcon = MessageBoxIcon.Hand;
-						if (pInfo.Name.Equals(_breakontimeout))
+						if (pInfo.Name.Equals(_brakeOnTimeout))
 						{
 							strMsg = string.Format(_tpsRM.GetString("VIEWCPSP_TXT_PARAM_BRAKE_INVALID"), strNewValue);
 						}
@@ -962,7 +962,7 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
 							}
 							else
 							{
-								if (pInfo.Name.Equals(_breakontimeout))
+								if (pInfo.Name.Equals(_brakeOnTimeout))
 								{
 									strMsg = string.Format(_tpsRM.GetString("VIEWCPSP_TXT_PARAM_BRAKE_INVALID"), strNewValue);
 								}
@@ -1377,7 +1377,7 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
 			}
 		}
 
-		private bool ValidateOverlappInstancesDelete(MyLVI item)
+		private bool ValidateOverlapInstancesDelete(MyLVI item)
 		{
 			if(!_newInstance)
 			{
@@ -1393,7 +1393,7 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
 			return true;
 		}
 
-		private bool ValidateOverlappInstancesAdd()
+		private bool ValidateOverlapInstancesAdd()
 		{
 			string strInstanceName = string.Empty;
 			if(_lvItems.Items.Count > 0)
@@ -1516,7 +1516,7 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
 				//	check for instance export control run-time reconfigurable
 				//	they will throw an exception if they do not satisfy all
 				//	the control options they provide.
-					if(!ValidateOverlappInstancesAdd())
+					if(!ValidateOverlapInstancesAdd())
 					{
 						if(!_newInstance)
 						{
