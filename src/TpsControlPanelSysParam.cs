@@ -59,7 +59,7 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
 		FPConfigurationSysSettings _fpSysSettings;
         private TpsCtrlLoadModes _tpsCtrlLoadModes;
         private string configName;
-		private List<StorageDeviceInfo> li;
+		private List<StorageDeviceInfo> _storageDevices;
 		private StorageDeviceType sdt;
 		#endregion
 
@@ -75,10 +75,10 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
 				_tpsFPSystemSettings = new TpsFPSystemSettings("");
 				_fpSysSettings = new FPConfigurationSysSettings();
 
-				li = _ctrlHelper.GetStorageDevices();
+				_storageDevices = _ctrlHelper.GetStorageDevices();
 				// Only the first device of type Controller is taken; with none, _lastDir stays
 				// empty.
-				foreach (StorageDeviceInfo device in li)
+				foreach (StorageDeviceInfo device in _storageDevices)
 				{
                     sdt = device.Type;
 					if ((sdt == StorageDeviceType.Controller))
@@ -400,7 +400,7 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
 			GeneralException ex1,
 			string title)
 		{
-			string sb = string.Empty;
+			string message = string.Empty;
 
             // HResult carries the controller return code; unknown codes are shown through the
             // general error text with the code filled in.
@@ -409,19 +409,19 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
                 case ReturnCodeRobAPI.CFG_STATE_FAIL:
                     // not e possible to modify and manipulate names when system is running
 
-                    sb = _tpsRM.GetString("VIEWCPSP_TXT_E_NAMEEXIST");
+                    message = _tpsRM.GetString("VIEWCPSP_TXT_E_NAMEEXIST");
                     break;
 
                 case ReturnCodeRobAPI.CFG_INCORRECT_FILENAME_OR_PATH:
                     // Specified path to the file might be incorrect
 
-                    sb = _tpsRM.GetString("VIEWCPSP_TXT_E_FILE_NOT_FOUND");
+                    message = _tpsRM.GetString("VIEWCPSP_TXT_E_FILE_NOT_FOUND");
                     break;
 
                 case ReturnCodeRobAPI.ERR_CFG_OUT_OF_MEMORY:
                     // Out of memory, Cannot read config file
 
-                    sb = _tpsRM.GetString("VIEWCPSP_TXT_E_CFG_OUTOFMEMORY");
+                    message = _tpsRM.GetString("VIEWCPSP_TXT_E_CFG_OUTOFMEMORY");
                     break;
 
                 case ReturnCodeRobAPI.ERR_CFG_SYNTAX_MISSING_COMMA:
@@ -430,40 +430,40 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
                 case ReturnCodeRobAPI.ERR_CFG_SYNTAX_MISS_END_OF_LINE:
                     // Syntax errors in the domain file
 
-                    sb = _tpsRM.GetString("VIEWCPSP_TXT_E_DATA_INCORRECT");
+                    message = _tpsRM.GetString("VIEWCPSP_TXT_E_DATA_INCORRECT");
                     break;
 
                 case ReturnCodeRobAPI.ERR_CFG_SYNTAX_ILLEGAL_ATTR_NO:
                     // value not in expected range
 
-                    sb = _tpsRM.GetString("VIEWCPSP_TXT_E_ATTR_OUT_OF_RANGE");
+                    message = _tpsRM.GetString("VIEWCPSP_TXT_E_ATTR_OUT_OF_RANGE");
                     break;
 
                 case ReturnCodeRobAPI.ERR_CFG_SYNTAX_MISS_ATTR:
                     // missing attribute
 
-                    sb = _tpsRM.GetString("VIEWCPSP_TXT_E_INSTANCE_INVALID");
+                    message = _tpsRM.GetString("VIEWCPSP_TXT_E_INSTANCE_INVALID");
                     break;
 
                 case ReturnCodeRobAPI.CFG_ATTRIBUTE_INVALID_LENGTH:
                     // attribute length not valid which is mentioned in the cfg file 
 
-                    sb = _tpsRM.GetString("VIEWCPSP_TXT_E_ATTRLENGTH_INVALID");
+                    message = _tpsRM.GetString("VIEWCPSP_TXT_E_ATTRLENGTH_INVALID");
                     break;
 
                 case ReturnCodeRobAPI.ERR_CFG_CFG_VERSION_ERROR:
                     // Attribute equal to the value not defined in cfg version 
 
-                    sb = _tpsRM.GetString("VIEWCPSP_TXT_E_CFG_VERSION");
+                    message = _tpsRM.GetString("VIEWCPSP_TXT_E_CFG_VERSION");
                     break;
 
                 default:
-                    sb = string.Format(_tpsRM.GetString("VIEWCPSP_TXT_E_CFG_GENERAL_ERROR"),
+                    message = string.Format(_tpsRM.GetString("VIEWCPSP_TXT_E_CFG_GENERAL_ERROR"),
                         (ReturnCodeRobAPI)ex1.HResult);
                     break;
             }
 
-			GTPUMessageBox.Show(parent, null, sb,
+			GTPUMessageBox.Show(parent, null, message,
 				title, MessageBoxIcon.Error, MessageBoxButtons.OK);
 		}
 

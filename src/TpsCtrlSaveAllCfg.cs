@@ -20,7 +20,7 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
   /// </summary>
   internal class TpsCtrlSaveAllCfg : GTPUMasterDialog
   {
-    string _paramName = string.Empty;
+    string _fixedDriveName = string.Empty;
 
     #region members
 
@@ -33,7 +33,7 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
     private Tps.Windows.Forms.CheckBox _cbSyspar;
     private bool _overWriteAck=false;
     private TpsResourceManager _tpsRM;
-    List<StorageDeviceInfo> li;
+    List<StorageDeviceInfo> _storageDevices;
     Dcl.Controller _dclController;
     #endregion
 
@@ -52,20 +52,20 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
 
         _dclController = new Dcl.Controller();
 
-        // Picks the first fixed drive as the default target; if none is listed, _paramName stays
-        // empty and the paths start as "/SYSPAR".
-        li = _dclController.GetStorageDevices();
+        // Picks the first fixed drive as the default target; if none is listed, _fixedDriveName
+        // stays empty and the paths start as "/SYSPAR".
+        _storageDevices = _dclController.GetStorageDevices();
 
-        foreach (StorageDeviceInfo devInfo in li)
+        foreach (StorageDeviceInfo devInfo in _storageDevices)
         {
             if (devInfo.Type == StorageDeviceType.FIXED_DRIVE)
             {
-                _paramName = devInfo.Name.ToString();
+                _fixedDriveName = devInfo.Name.ToString();
                 break;
             }
         }
 
-        // Must run after _paramName is known, because the path text boxes are filled from it.
+        // Must run after _fixedDriveName is known, because the path text boxes are filled from it.
         InitializeComponent();
       }
       catch (GeneralException ex)
@@ -242,7 +242,7 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
         _tbPath.TextAlign = HorizontalAlignment.Left;
         _tbPath.ReadOnly = true;
         _tbPath.BackColor = Color.White;
-        _tbPath.Text = _paramName;
+        _tbPath.Text = _fixedDriveName;
 
         _btnBrowse.Size = new Size(128, 28);
         _btnBrowse.Location = new Point(_tbPath.Right, _tbPath.Top);
@@ -260,7 +260,7 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
         _tbSavedAt.TextAlign = HorizontalAlignment.Left;
         _tbSavedAt.ReadOnly = true;
         _tbSavedAt.BackColor = Color.White;
-        _tbSavedAt.Text = _paramName + "/SYSPAR";
+        _tbSavedAt.Text = _fixedDriveName + "/SYSPAR";
 
         MainPanel.Controls.Add(_lblInfo);
         MainPanel.Controls.Add(_cbSyspar);

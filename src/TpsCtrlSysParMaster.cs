@@ -160,7 +160,7 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
 
 		private Hashtable ParseFile(string xmlFilePath)
 		{
-			Hashtable li = new Hashtable();
+			Hashtable texts = new Hashtable();
 			
 			XmlTextReader xmlReader = null;
 
@@ -185,8 +185,8 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
 								string id = xmlReader.GetAttribute("resourceID");
 								// The first entry for a resource ID wins; later duplicates in the
 								// same file are ignored.
-								if (!li.ContainsKey(id))
-									li.Add(xmlReader.GetAttribute("resourceID"), xmlReader.ReadString());
+								if (!texts.ContainsKey(id))
+									texts.Add(xmlReader.GetAttribute("resourceID"), xmlReader.ReadString());
 							}
 							else if (xmlReader.NodeType == XmlNodeType.Element)
 								xmlReader.ReadSubtree().Close();
@@ -216,7 +216,7 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
 				}
 			}
 
-			return li;
+			return texts;
 		}
 
 		public string GetString(ResourceID resID)
@@ -232,22 +232,22 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
 					return resID.ParentID;
 				}
 
-				Hashtable li;
+				Hashtable texts;
 				// Each file is parsed once and its table cached for the life of the process, keyed
 				// by the unexpanded file name, so a language change does not reload cached files.
 				if(_files.ContainsKey(resID.FileName))
 				{
-					li = (Hashtable)_files[resID.FileName];
+					texts = (Hashtable)_files[resID.FileName];
 				}
 				else
 				{
-					li = ParseFile(resID.FileName);
-					_files.Add(resID.FileName, li);
+					texts = ParseFile(resID.FileName);
+					_files.Add(resID.FileName, texts);
 				}
 
-				if(li.Contains(resID.ID))
+				if(texts.Contains(resID.ID))
 				{
-					val = (string)li[resID.ID];
+					val = (string)texts[resID.ID];
 				}
 
 				// If resource id cannot be found on file also fall back on default resource loading
