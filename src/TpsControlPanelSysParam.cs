@@ -60,7 +60,6 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
         private TpsCtrlLoadModes _tpsCtrlLoadModes;
         private string configName;
 		private List<StorageDeviceInfo> _storageDevices;
-		private StorageDeviceType sdt;
 		#endregion
 
 		public TpsControlPanelSysParam()
@@ -80,8 +79,7 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
 				// empty.
 				foreach (StorageDeviceInfo device in _storageDevices)
 				{
-                    sdt = device.Type;
-					if ((sdt == StorageDeviceType.Controller))
+					if (device.Type == StorageDeviceType.Controller)
 					{
 						_lastDir = device.Name.ToString();
 						break;

@@ -280,7 +280,7 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
                     {
                         // The parse only validates the text. The list keeps the original string,
                         // not the parsed float.
-                        float f = float.Parse(valueString, CultureInfo.InvariantCulture);
+                        float.Parse(valueString, CultureInfo.InvariantCulture);
                     }
                     catch (Exception err) when (err is OverflowException || err is FormatException)
                     {

@@ -126,7 +126,7 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
                     if (CfgDomain._dictTemplateType.ContainsKey(iInfo.TypeInfo.Name))
                     {
                         CfgTypeInfo deviceParentTypeInfo = (CfgTypeInfo)iInfo.TypeInfo.ParentTypeOfDevice;
-                        CfgTypeInfo classInfo = iInfo.TypeInfo; ;
+                        CfgTypeInfo classInfo = iInfo.TypeInfo;
                         
                         CfgType deviceParentType = new CfgType(deviceParentTypeInfo);
                         CfgType classType = new CfgType(classInfo);
@@ -911,7 +911,7 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
 				{
 					string strMsg = string.Empty;
 					string strDesc = string.Empty;
-					MessageBoxIcon errorIcon = MessageBoxIcon.Error;;
+					MessageBoxIcon errorIcon = MessageBoxIcon.Error;
 
 					//	check for instance export control run-time reconfigurable
 					//	they will throw an exception if they do not satisfy all
@@ -1217,13 +1217,11 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
 										}
 									}
 
-									int varForLength = 0;
 									for(int j=0;j<_cbValues.Items.Count;j++)
 									{
-										varForLength = _cbValues.Items[j].ToString().Length;
 										// An entry longer than 35 characters widens the combo by
 										// 95 px and shifts it left by 95 px.
-										if(varForLength>35)
+										if(_cbValues.Items[j].ToString().Length>35)
 										{
 											_cbValues.Location = new Point(_lvItems.Columns[0].Width-95, rec.Top);
 											_cbValues.Size = new Size(_lvItems.Columns[1].Width + 95, rec.Height);

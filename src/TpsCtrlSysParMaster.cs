@@ -186,7 +186,7 @@ namespace DRAVEVIO.Robotics.Tps.ControlPanel
 								// The first entry for a resource ID wins; later duplicates in the
 								// same file are ignored.
 								if (!texts.ContainsKey(id))
-									texts.Add(xmlReader.GetAttribute("resourceID"), xmlReader.ReadString());
+									texts.Add(id, xmlReader.ReadString());
 							}
 							else if (xmlReader.NodeType == XmlNodeType.Element)
 								xmlReader.ReadSubtree().Close();
